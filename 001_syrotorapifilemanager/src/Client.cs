@@ -9,7 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
-using JsonSerializer = RestSharp.Serializers.JsonSerializer;
+using JsonSerializer = RestSharp.Serialization.Json.JsonSerializer;
 
 namespace syrotor.api.filemanager
 {
@@ -299,7 +299,7 @@ namespace syrotor.api.filemanager
         /// The timeout is in milliseconds and defaults to 60000. It applies to every request made
         /// by this client.
         /// </summary>
-        public Client(string BaseUrl, string Username, string Password, bool BaseAuth, int DefaultTimeoutMs = 60_000)
+        public Client(string BaseUrl, string Username = null, string Password = null, bool BaseAuth = false, int DefaultTimeoutMs = 60_000)
         {
             // BaseAuth is only stored here. Whether basic auth is used depends on Username and
             // Password below.
@@ -429,7 +429,7 @@ namespace syrotor.api.filemanager
         /// <param name="handler">Client eindeutiger Bezeichner des Handlers</param>
         /// <param name="usecode">Anwendungscode</param>
         /// <returns>Typisiertes Result ist <see cref="syrotor.api.filemanager.defination.Config"/></returns>
-        public Config GetConfig(string AccessToken, bool IsAdminToken, bool IsServiceToken, UInt32 Mid, UInt32 Mno, string handler, int usecode)
+        public Config GetConfig(string AccessToken, bool IsAdminToken = false, bool IsServiceToken = false, UInt32 Mid = 0, UInt32 Mno = 0, string handler = null, int usecode = 0)
         {
             // Building the request is kept separate from sending it so that the typed and the
             // raw-content variants share one request shape.

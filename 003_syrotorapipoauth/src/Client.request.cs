@@ -65,8 +65,8 @@ namespace syrotor.api.poauth
 				var req = new { Resource = request.Resource, Parameters = reqparams, Method = request.Method.ToString(), Uri = RestClient.BuildUri(request) };
 				var res = new { StatusCode = response.StatusCode, Content = response.Content, Headers = response.Headers, ResponseUri = response.ResponseUri, ErrorMessage = response.ErrorMessage };
 
-				var jsonreq = new RestSharp.Serializers.JsonSerializer().Serialize(req);
-				var jsonres = new RestSharp.Serializers.JsonSerializer().Serialize(res);
+				var jsonreq = new RestSharp.Serialization.Json.JsonSerializer().Serialize(req);
+				var jsonres = new RestSharp.Serialization.Json.JsonSerializer().Serialize(res);
 				string log = @"Request: {0}, Response: {1}";
 
 				// Log goes to subscribers if any, else to Trace, never to both.
@@ -97,8 +97,8 @@ namespace syrotor.api.poauth
                 // is on.
                 var res = new { StatusCode = response.StatusCode, Content = response.Content, Headers = response.Headers, ResponseUri = response.ResponseUri, ErrorMessage = response.ErrorMessage };
 
-                var jsonreq = new RestSharp.Serializers.JsonSerializer().Serialize(req);
-                var jsonres = new RestSharp.Serializers.JsonSerializer().Serialize(res);
+                var jsonreq = new RestSharp.Serialization.Json.JsonSerializer().Serialize(req);
+                var jsonres = new RestSharp.Serialization.Json.JsonSerializer().Serialize(res);
                 string log = @"Request: {0}, Response: {1}";
 
                 if (LogRequestsEvent != null) {
@@ -135,8 +135,8 @@ namespace syrotor.api.poauth
 					ErrorMessage = response.ErrorMessage
 				};
 
-                var jsonreq = new RestSharp.Serializers.JsonSerializer().Serialize(req);
-                var jsonres = new RestSharp.Serializers.JsonSerializer().Serialize(res);
+                var jsonreq = new RestSharp.Serialization.Json.JsonSerializer().Serialize(req);
+                var jsonres = new RestSharp.Serialization.Json.JsonSerializer().Serialize(res);
                 string log = @"Request: {0}, Response: {1}";
 
                 if (LogRequestsEvent != null) {

@@ -1,6 +1,7 @@
 using RestSharp;
 using RestSharp.Authenticators;
 using Newtonsoft.Json;
+using syrotor.api.filemanager;
 
 namespace syrotor.api.poauth
 {
