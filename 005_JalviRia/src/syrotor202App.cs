@@ -163,6 +163,7 @@ namespace JalviRia
                     }
                 }
             }
+            Internal.ProxySetter.SetProxy();
 
             if (string.IsNullOrWhiteSpace(Internal.SOCKETENDPOINT))
             {
@@ -818,6 +819,12 @@ namespace JalviRia
                         }
                     }
                 }
+            }
+            else
+            {
+                // A first start ties the keys that SetLastKeys writes to this login, so the next
+                // start keeps them.
+                File.WriteAllText(Program.APPDATAPATH + "last" + Program.DirectorySeparatorChar + "lastfw.file", configload.opt_mno + ";" + configload.opt_fw);
             }
             Internal.LogMessage("GetLastKeys: " + LastKeyFileContext, LogLevel.Verbose);
         }

@@ -1,5 +1,6 @@
 using syrotor.api.poauth;
 using syrotor.api.poauth.defination;
+using Client = syrotor.api.poauth.Client;
 using syrotor.reader.config;
 using JalviRia.options;
 using System;
