@@ -16,7 +16,11 @@ namespace JalviRia
         /// <summary>Data folder (config/, last/), set by OnStart.</summary>
         internal static string APPDATAPATH;
 
-        /// <summary>No argument: runs as a service (host: mono-service). -console: runs the service in the console until Enter.</summary>
+        /// <summary>
+        /// No argument: runs as a service (host: mono-service). -console: runs the service in the console
+        /// until Enter. -config: opens the setup.
+        /// </summary>
+        [STAThread]
         static void Main(string[] args)
         {
             Internal.SConfigurator.inifile = PATHTOEXE + EXENAME + ".ini";
@@ -28,6 +32,10 @@ namespace JalviRia
                 app.DoOnStart(args);
                 Console.ReadLine();
                 app.DoOnStop();
+            }
+            else if (args.Length > 0 && args[0] == "-config")
+            {
+                options.SetupForm.Run();
             }
             else
             {
