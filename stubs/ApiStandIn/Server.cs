@@ -43,7 +43,6 @@ namespace ApiStandIn
         public User User;
         public bool Admin;
         public DateTime AccessValidTo;
-        public string RefreshToken;
         public DateTime RefreshValidTo;
     }
 
@@ -189,7 +188,6 @@ namespace ApiStandIn
             var response = new LoginResponse { access_token = NewToken(), refresh_token = NewToken(), acc_expires_in = AccessLifetime, ref_expires_in = RefreshLifetime };
             session.AccessValidTo = DateTime.UtcNow.AddSeconds(AccessLifetime);
             session.RefreshValidTo = DateTime.UtcNow.AddSeconds(RefreshLifetime);
-            session.RefreshToken = response.refresh_token;
             accessTokens[response.access_token] = session;
             refreshTokens[response.refresh_token] = session;
             return response;

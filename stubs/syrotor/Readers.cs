@@ -10,7 +10,8 @@ namespace syrotor.reader.ini
     /// <summary>Reads "[SECTION]" headers and "KEY=VALUE" lines; lines starting with ';' or '#' are comments.</summary>
     public class INIREADER
     {
-        readonly List<KeyValuePair<string, KeyValuePair<string, string>>> entries = new List<KeyValuePair<string, KeyValuePair<string, string>>>();
+        /// <summary>Section, key and value of each line.</summary>
+        readonly List<string[]> entries = new List<string[]>();
 
         public INIREADER(string path)
         {
@@ -22,7 +23,7 @@ namespace syrotor.reader.ini
                 if (line.StartsWith("[") && line.EndsWith("]"))
                     section = line.Substring(1, line.Length - 2).Trim();
                 else if (line.Contains("="))
-                    entries.Add(new KeyValuePair<string, KeyValuePair<string, string>>(section, new KeyValuePair<string, string>(line.Substring(0, line.IndexOf('=')).Trim(), line.Substring(line.IndexOf('=') + 1).Trim())));
+                    entries.Add(new[] { section, line.Substring(0, line.IndexOf('=')).Trim(), line.Substring(line.IndexOf('=') + 1).Trim() });
             }
         }
 
@@ -32,8 +33,8 @@ namespace syrotor.reader.ini
             var comparison = CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
             foreach (var entry in entries)
             {
-                if (string.Equals(entry.Key, section, comparison) && string.Equals(entry.Value.Key, key, comparison))
-                    return entry.Value.Value;
+                if (string.Equals(entry[0], section, comparison) && string.Equals(entry[1], key, comparison))
+                    return entry[2];
             }
             return "";
         }
