@@ -784,6 +784,11 @@ namespace JalviRia.options
         private LoginResponse _lastLogin = null;
         private void Authclient_LoginEvent(Client.LoginResponse o)
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new Client.AsyncLoginHandler(Authclient_LoginEvent), new object[] { o });
+                return;
+            }
             if (o.State == HttpStatusCode.OK)
             {
                 _lastLogin = o.Data;
