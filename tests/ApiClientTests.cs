@@ -195,6 +195,71 @@ namespace Tests
             var config = fmDown.GetConfig("t");
             Assert.Equal((HttpStatusCode)0, config.State);
             Assert.Null(config.Data);
+
+            // A transport error that RestSharp throws comes back the same way, with its message, also when logged.
+            oauthDown.RestClient.ThrowOnAnyError = fmDown.RestClient.ThrowOnAnyError = true;
+            oauthDown.DebugRequestLog = fmDown.DebugRequestLog = true;
+            Assert.NotNull(oauthDown.Login("demo", DemoPassword).ExceptionMessage);
+            Assert.Equal((HttpStatusCode)0, oauthDown.LoginDataContent("demo", DemoPassword).State);
+            Assert.NotNull(fmDown.GetConfig("t").ExceptionMessage);
+            Assert.Equal((HttpStatusCode)0, fmDown.GetConfigDataContent("t", false, false, 0, 0, null, 0).State);
+        }
+
+        [Fact]
+        public void OkBodyThatIsNoJsonIsAFailedCall()
+        {
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        context.Response.ContentType = "text/html";
+                        var body = System.Text.Encoding.UTF8.GetBytes("<html>maintenance</html>");
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { } // closed
+            }) { IsBackground = true }.Start();
+            try
+            {
+                var login = new OAuthClient(prefix, null, null, false).Login("demo", DemoPassword);
+                Assert.NotEqual(HttpStatusCode.OK, login.State);
+                Assert.NotNull(login.ExceptionMessage);
+                var config = new FileManagerClient(prefix).GetConfig("t");
+                Assert.NotEqual(HttpStatusCode.OK, config.State);
+                Assert.NotNull(config.ExceptionMessage);
+            }
+            finally { listener.Close(); }
+        }
+
+        [Fact]
+        public void BasicAuthOnlyWithBaseAuth()
+        {
+            var lines = new List<string>();
+            var client = new OAuthClient(standIn.OAuth, "user", "pass", false) { DebugRequestLog = true };
+            client.LogRequestsEvent += lines.Add;
+            client.Login("demo", DemoPassword);
+            client.SetCredentials("user", "pass", false);
+            client.Login("demo", DemoPassword);
+            var fm = new FileManagerClient(standIn.FileManager, "user", "pass", false) { DebugRequestLog = true };
+            fm.LogRequestsEvent += lines.Add;
+            fm.GetConfig("t");
+            Assert.Equal(3, lines.Count);
+            Assert.All(lines, l => Assert.DoesNotContain("Authorization", l));
+
+            client.SetCredentials("user", "pass", true);
+            client.Login("demo", DemoPassword);
+            Assert.Contains("\"Authorization\"", lines[3]);
         }
 
         [Fact]
@@ -204,19 +269,21 @@ namespace Tests
             var client = new OAuthClient(standIn.OAuth, null, null, false) { DebugRequestLog = true };
             client.LogRequestsEvent += lines.Add;
             var login = client.Login("demo", DemoPassword);
-            client.Refresh(login.Data.refresh_token);
-            client.GetUserdata(login.Data.access_token);
+            var refresh = client.Refresh(login.Data.refresh_token);
+            client.GetUserdata(refresh.Data.access_token);
             var fm = new FileManagerClient(standIn.FileManager) { DebugRequestLog = true };
             fm.LogRequestsEvent += lines.Add;
-            fm.GetConfig(login.Data.access_token);
+            fm.GetConfig(refresh.Data.access_token);
 
             Assert.Equal(4, lines.Count);
-            // The request half holds the parameters and the URI; the response body is logged as sent.
-            string requests = string.Join("\n", lines.ConvertAll(l => l.Substring(0, l.IndexOf(", Response: "))));
-            Assert.DoesNotContain(DemoPassword, requests);
-            Assert.DoesNotContain(login.Data.access_token, requests);
-            Assert.DoesNotContain(login.Data.refresh_token, requests);
-            Assert.Contains("***", requests);
+            // Parameters, URI and the tokens of a response body are masked.
+            string log = string.Join("\n", lines);
+            Assert.DoesNotContain(DemoPassword, log);
+            Assert.DoesNotContain(login.Data.access_token, log);
+            Assert.DoesNotContain(login.Data.refresh_token, log);
+            Assert.DoesNotContain(refresh.Data.access_token, log);
+            Assert.DoesNotContain(refresh.Data.refresh_token, log);
+            Assert.Contains("***", log);
         }
     }
 }

@@ -123,6 +123,45 @@ namespace Tests
                 Assert.True(configload.getappCFG());
                 Assert.Equal("csv", configload.opt_fw);
                 Assert.Equal("CSV-Austausch", configload.opt_fwn);
+                // The pull keys of the first start belong to the adopted handler.
+                Assert.Equal("1001;csv", File.ReadAllText(Path.Combine(setup.Root, "data", "last", "lastfw.file")));
+            }
+        }
+
+        [Fact]
+        public void UnknownHandlerAmongSeveralStopsTheService()
+        {
+            using (var setup = new ServiceSetup())
+            {
+                string users = Path.Combine(setup.StandIn.Data, "users.json");
+                File.WriteAllText(users, File.ReadAllText(users).Replace("{ \"csv\": \"CSV-Austausch\" }", "{ \"csv\": \"CSV-Austausch\", \"xml\": \"XML\" }"));
+                File.AppendAllText(setup.AppConfig, "HANDLER=old\n");
+                setup.App.DoOnStart(new string[0]);
+                ServiceSetup.WaitFor(() => setup.Log().Contains("Cant find filemode, shutdown application!"));
+                // The worker's own stop runs OnStop to its end.
+                ServiceSetup.WaitFor(() => setup.Log().Contains("OnStop End."));
+                Assert.False(Internal.ThreadsActive);
+            }
+        }
+
+        [Fact]
+        public void OnScreenLogQueueKeepsTheLinesOfSeveralThreads()
+        {
+            Internal.ClientUIDebug = true;
+            try
+            {
+                var writers = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+                {
+                    for (int i = 0; i < 20000; i++) Internal.WriteMsg("line " + i, t);
+                })).ToList();
+                writers.ForEach(w => w.Start());
+                writers.ForEach(w => w.Join());
+                Assert.Equal(80000, Internal.TLogQuery.Count);
+            }
+            finally
+            {
+                Internal.ClientUIDebug = false;
+                Internal.TLogQuery.Clear();
             }
         }
 

@@ -80,6 +80,26 @@ namespace Tests
         }
 
         [Fact]
+        public void CheckAfterReloadListsEachOfferedHandlerOnce()
+        {
+            var handlers = Find<ComboBox>(form.kommunikation, "cb_fm");
+            configload.opt_fw = "csv";
+            configload.opt_fwn = "CSV-Austausch";
+            form.kommunikation.SetFromCfg();
+            Check("demo");
+            Assert.Single(handlers.Items.Cast<DataSourceListNamed>(), h => h.Key == "csv");
+
+            // Reloaded with a handler that the server no longer offers.
+            configload.opt_fw = "old";
+            configload.opt_fwn = "Alt";
+            form.kommunikation.SetFromCfg();
+            Check("demo");
+            Assert.True(handlers.Enabled);
+            Assert.Single(handlers.Items.Cast<DataSourceListNamed>(), h => h.Key == "csv");
+            Assert.DoesNotContain(handlers.Items.Cast<DataSourceListNamed>(), h => h.Key == "old");
+        }
+
+        [Fact]
         public void SaveWritesAnAppConfigThatLoadsBack()
         {
             FillAllgemein();

@@ -76,7 +76,13 @@ namespace syrotor.api.filemanager
             }
             catch (Exception ex)
             {
-
+                // A call that throws, or an OK body that does not deserialize, is returned as a
+                // failed call that carries the error.
+                result = result ?? new RestResponse();
+                result.StatusCode = 0;
+                result.ResponseStatus = ResponseStatus.Error;
+                result.ErrorMessage = ex.Message;
+                result.ErrorException = ex;
             }
 
             // This field is static, so every Client instance in the process shares one timestamp.
@@ -131,7 +137,8 @@ namespace syrotor.api.filemanager
             }
             catch (Exception ex)
             {
-
+                // A call that throws is returned as a failed call that carries the error.
+                result = new RestResponse { ResponseStatus = ResponseStatus.Error, ErrorMessage = ex.Message, ErrorException = ex };
             }
 
             // This updates the same process-wide timestamp as the other Execute variants.
@@ -186,7 +193,13 @@ namespace syrotor.api.filemanager
             }
             catch (Exception ex)
             {
-
+                // A call that throws, or an OK body that does not deserialize, is returned as a
+                // failed call that carries the error.
+                result = result ?? new RestResponse<T>();
+                result.StatusCode = 0;
+                result.ResponseStatus = ResponseStatus.Error;
+                result.ErrorMessage = ex.Message;
+                result.ErrorException = ex;
             }
 
             // This shares the static timestamp with the other Execute variants.
@@ -301,8 +314,7 @@ namespace syrotor.api.filemanager
         /// </summary>
         public Client(string BaseUrl, string Username = null, string Password = null, bool BaseAuth = false, int DefaultTimeoutMs = 60_000)
         {
-            // BaseAuth is only stored here. Whether basic auth is used depends on Username and
-            // Password below.
+            // Basic auth is used only with BaseAuth and a Username or Password (below).
             this.BaseAuth = BaseAuth;
             this.Username = Username;
             this.Password = Password;
@@ -328,10 +340,10 @@ namespace syrotor.api.filemanager
 
             RestClient.Timeout = DefaultTimeoutMs;
 
-            // A basic authenticator is attached when either value is non-blank, so a username with
-            // an empty password still sends a header. If both are blank, no authenticator is set
-            // and access relies on the access_token query parameter.
-            if (!string.IsNullOrWhiteSpace(Username) || !string.IsNullOrWhiteSpace(Password))
+            // With BaseAuth, a basic authenticator is attached when either value is non-blank, so a
+            // username with an empty password still sends a header. Otherwise no authenticator is
+            // set and access relies on the access_token query parameter.
+            if (BaseAuth && (!string.IsNullOrWhiteSpace(Username) || !string.IsNullOrWhiteSpace(Password)))
             {
                 RestClient.Authenticator = new HttpBasicAuthenticator(Username, Password);
             }
@@ -356,7 +368,7 @@ namespace syrotor.api.filemanager
             this.Username = Username;
             this.Password = Password;
 
-            if (!string.IsNullOrWhiteSpace(Username) || !string.IsNullOrWhiteSpace(Password))
+            if (BaseAuth && (!string.IsNullOrWhiteSpace(Username) || !string.IsNullOrWhiteSpace(Password)))
             {
                 RestClient.Authenticator = new HttpBasicAuthenticator(Username, Password);
             }

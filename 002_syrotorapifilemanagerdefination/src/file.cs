@@ -40,13 +40,15 @@ namespace syrotor.api.filemanager.defination
         {
             if (!ShouldSerializedata()) return "";
 
-            SHA1CryptoServiceProvider cryptoKeyBytes = new SHA1CryptoServiceProvider();
             String computeSHA1HashStr = string.Empty;
-            foreach (byte Key in cryptoKeyBytes.ComputeHash(data))
+            using (SHA1CryptoServiceProvider cryptoKeyBytes = new SHA1CryptoServiceProvider())
             {
-                // "x2" pads each byte to two digits, so 0x0A becomes "0a" and the length stays
-                // fixed.
-                computeSHA1HashStr += Key.ToString("x2").ToLower();
+                foreach (byte Key in cryptoKeyBytes.ComputeHash(data))
+                {
+                    // "x2" pads each byte to two digits, so 0x0A becomes "0a" and the length stays
+                    // fixed.
+                    computeSHA1HashStr += Key.ToString("x2").ToLower();
+                }
             }
             return computeSHA1HashStr;
         }

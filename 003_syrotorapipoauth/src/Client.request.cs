@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using RestSharp;
 using RestSharp.Authenticators;
 using Newtonsoft.Json;
@@ -37,6 +38,15 @@ namespace syrotor.api.poauth
 		}
 
 		/// <summary>
+		/// Masks the tokens of a response body in the debug log: "access_token": "abc" is logged as
+		/// "access_token": "***".
+		/// </summary>
+		private static string LogContent(string content)
+		{
+			return content == null ? null : Regex.Replace(content, "(\"(access_token|refresh_token)\"\\s*:\\s*\")[^\"]*", "$1***");
+		}
+
+		/// <summary>
 		/// Despite the name, output is indented; null and unknown members are ignored when reading.
 		/// </summary>
 		private Newtonsoft.Json.JsonSerializerSettings MinimizedJsonSettings = new JsonSerializerSettings { Formatting = Formatting.Indented, NullValueHandling = NullValueHandling.Ignore, MissingMemberHandling = MissingMemberHandling.Ignore };
@@ -55,6 +65,13 @@ namespace syrotor.api.poauth
 			}
 			catch (Exception ex)
 			{
+				// A call that throws, or an OK body that does not deserialize, is returned as a
+				// failed call that carries the error.
+				response = response ?? new RestResponse();
+				response.StatusCode = 0;
+				response.ResponseStatus = ResponseStatus.Error;
+				response.ErrorMessage = ex.Message;
+				response.ErrorException = ex;
 			}
 			// Set after every call, failed or not; the field is static, so all clients share it.
 			_lastCallTimeUtc = DateTime.UtcNow;
@@ -63,7 +80,7 @@ namespace syrotor.api.poauth
 				// The query is lazy, so masking runs when the serializer walks it.
 				var reqparams = request.Parameters.Select(parameter => new { Name = parameter.Name, Value = LogParameterValue(parameter), Type = parameter.Type.ToString() });
 				var req = new { Resource = request.Resource, Parameters = reqparams, Method = request.Method.ToString(), Uri = RestClient.BuildUri(request) };
-				var res = new { StatusCode = response.StatusCode, Content = response.Content, Headers = response.Headers, ResponseUri = response.ResponseUri, ErrorMessage = response.ErrorMessage };
+				var res = new { StatusCode = response.StatusCode, Content = LogContent(response.Content), Headers = response.Headers, ResponseUri = response.ResponseUri, ErrorMessage = response.ErrorMessage };
 
 				var jsonreq = new RestSharp.Serialization.Json.JsonSerializer().Serialize(req);
 				var jsonres = new RestSharp.Serialization.Json.JsonSerializer().Serialize(res);
@@ -85,17 +102,16 @@ namespace syrotor.api.poauth
         public IRestResponse Execute(IRestRequest request) {
             IRestResponse response = null;
             try {
-                // Exceptions are swallowed, so the caller only sees the returned response.
                 response = RestClient.Execute(request);
             } catch (Exception ex) {
+                // A call that throws is returned as a failed call that carries the error.
+                response = new RestResponse { ResponseStatus = ResponseStatus.Error, ErrorMessage = ex.Message, ErrorException = ex };
             }
             _lastCallTimeUtc = DateTime.UtcNow;
             if (DebugRequestLog) {
                 var reqparams = request.Parameters.Select(parameter => new { Name = parameter.Name, Value = LogParameterValue(parameter), Type = parameter.Type.ToString() });
                 var req = new { Resource = request.Resource, Parameters = reqparams, Method = request.Method.ToString(), Uri = RestClient.BuildUri(request) };
-                // If Execute threw, response is still null here and this line throws when logging
-                // is on.
-                var res = new { StatusCode = response.StatusCode, Content = response.Content, Headers = response.Headers, ResponseUri = response.ResponseUri, ErrorMessage = response.ErrorMessage };
+                var res = new { StatusCode = response.StatusCode, Content = LogContent(response.Content), Headers = response.Headers, ResponseUri = response.ResponseUri, ErrorMessage = response.ErrorMessage };
 
                 var jsonreq = new RestSharp.Serialization.Json.JsonSerializer().Serialize(req);
                 var jsonres = new RestSharp.Serialization.Json.JsonSerializer().Serialize(res);
@@ -122,6 +138,13 @@ namespace syrotor.api.poauth
                     response.Data = JsonConvert.DeserializeObject<T>(response.Content, MinimizedJsonSettings);
                 }
             } catch (Exception ex) {
+                // A call that throws, or an OK body that does not deserialize, is returned as a
+                // failed call that carries the error.
+                response = response ?? new RestResponse<T>();
+                response.StatusCode = 0;
+                response.ResponseStatus = ResponseStatus.Error;
+                response.ErrorMessage = ex.Message;
+                response.ErrorException = ex;
             }
             _lastCallTimeUtc = DateTime.UtcNow;
             if (DebugRequestLog) {
@@ -129,7 +152,7 @@ namespace syrotor.api.poauth
                 var req = new { Resource = request.Resource, Parameters = reqparams, Method = request.Method.ToString(), Uri = RestClient.BuildUri(request) };
                 var res = new {
 					StatusCode = response.StatusCode,
-					Content = response.Content,
+					Content = LogContent(response.Content),
 					Headers = response.Headers,
 					ResponseUri = response.ResponseUri,
 					ErrorMessage = response.ErrorMessage

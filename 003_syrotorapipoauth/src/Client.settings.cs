@@ -34,7 +34,7 @@ namespace syrotor.api.poauth
 			// The wildcard routes any "+json" content type to the Newtonsoft handler too.
 			RestClient.AddHandler("*+json", NewtonsoftJsonSerializer.Default); // Hack to enable NewtonsoftJsonSerializer "by default", as it is correct request of class.
 			RestClient.Timeout = DefaultTimeoutMs;
-			if (!string.IsNullOrWhiteSpace(this.Username) || !string.IsNullOrWhiteSpace(this.Password))
+			if (BaseAuth && (!string.IsNullOrWhiteSpace(this.Username) || !string.IsNullOrWhiteSpace(this.Password)))
 			{
 				RestClient.Authenticator = new HttpBasicAuthenticator(Username, Password);
 			}
@@ -47,15 +47,15 @@ namespace syrotor.api.poauth
 
 
 		/// <summary>
-		/// Blank username and password remove the authenticator; otherwise it is replaced with the
-		/// new pair.
+		/// Without BaseAuth, or with blank username and password, the authenticator is removed;
+		/// otherwise it is replaced with the new pair.
 		/// </summary>
 		public void SetCredentials(string Username, string Password, bool BaseAuth)
 		{
 			this.Username = Username;
 			this.Password = Password;
 
-			if (!string.IsNullOrWhiteSpace(Username) || !string.IsNullOrWhiteSpace(Password))
+			if (BaseAuth && (!string.IsNullOrWhiteSpace(Username) || !string.IsNullOrWhiteSpace(Password)))
 			{
 				RestClient.Authenticator = new HttpBasicAuthenticator(Username, Password);
 			}

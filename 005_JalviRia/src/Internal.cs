@@ -74,8 +74,8 @@ namespace JalviRia
         internal static bool ClientUIDebug { get; set; }
 
         /// <summary>
-        /// Queue&lt;T&gt; is not thread-safe. volatile only covers reads of the field reference,
-        /// not Enqueue or Dequeue, so concurrent writers share one unlocked queue.
+        /// Queue&lt;T&gt; is not thread-safe, and volatile only covers reads of the field reference,
+        /// so it is only enqueued, or dequeued, under lock (TLogQuery).
         /// </summary>
         internal static volatile System.Collections.Generic.Queue<TLog> TLogQuery = new System.Collections.Generic.Queue<TLog>();
         internal static bool ThreadsActive = true;
@@ -99,18 +99,21 @@ namespace JalviRia
             // message text.
             if (ClientUIDebug)
             {
-                if (ColState == 0)
-                    TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^7[Debug] ^0" + Message });
-                if (ColState == 1)
-                    TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^0[Info] ^0" + Message });
-                if (ColState == 2)
-                    TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^3[Warn] ^0" + Message });
-                if (ColState == 3)
-                    TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^1[Error] ^0" + Message });
-                if (ColState == 4)
-                    TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^8[Fatal] ^0" + Message });
-                if (ColState == 5)
-                    TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^0[Verbose] ^0" + Message });
+                lock (TLogQuery)
+                {
+                    if (ColState == 0)
+                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^7[Debug] ^0" + Message });
+                    if (ColState == 1)
+                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^0[Info] ^0" + Message });
+                    if (ColState == 2)
+                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^3[Warn] ^0" + Message });
+                    if (ColState == 3)
+                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^1[Error] ^0" + Message });
+                    if (ColState == 4)
+                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^8[Fatal] ^0" + Message });
+                    if (ColState == 5)
+                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^0[Verbose] ^0" + Message });
+                }
             }
             // The console line carries only the short time, e.g. "[14:05 - ERR - ]: msg", so the
             // seconds are not shown.

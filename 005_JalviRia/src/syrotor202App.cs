@@ -612,8 +612,8 @@ namespace JalviRia
                 Internal.LogMessage("reset state file to: " + configload.opt_mno + ";" + fw, LogLevel.Warning);
                 LastKeyFileContext = "";
                 File.WriteAllText(Program.APPDATAPATH + "last" + Program.DirectorySeparatorChar + "lastKeys.file", LastKeyFileContext);
-                File.WriteAllText(Program.APPDATAPATH + "last" + Program.DirectorySeparatorChar + "lastfw.file", configload.opt_mno + ";" + fw);
             }
+            File.WriteAllText(Program.APPDATAPATH + "last" + Program.DirectorySeparatorChar + "lastfw.file", configload.opt_mno + ";" + fw);
 
             // The handler key and name from the server replace the configured ones and are saved,
             // so the next start uses them and GetLastKeys finds a matching lastfw.file.
@@ -910,8 +910,9 @@ namespace JalviRia
                 }
 
                 // Cleared before the join so the worker leaves its loop after its current sleep.
+                // When the worker itself stops the service, it is not joined or aborted.
                 WorkerRunning = false;
-                if (_Worker != null)
+                if (_Worker != null && _Worker != Thread.CurrentThread)
                 {
                     try
                     {

@@ -132,6 +132,9 @@ namespace JalviRia.Service
                 _user = user;
                 _pwd = passwd;
                 _mno = mno;
+                // Tokens of earlier credentials are not refreshed: the next check signs in anew.
+                access_token_validtocheck = DateTime.MinValue;
+                refresh_token = null;
 
                 return true;
             }
@@ -272,14 +275,16 @@ namespace JalviRia.Service
                             need1stup = false;
 
                             // Logs only the change from unauthorized to authorized, not every
-                            // successful check.
-                            if (!wasauthok && isauth)
+                            // successful check. The token info is read once, as another thread's
+                            // ResetAuth may clear it meanwhile.
+                            var tokenInfo = myTokenInfo;
+                            if (!wasauthok && isauth && tokenInfo != null)
                             {
                                 String username = "";
                                 // Name and mail may be null in the token info.
-                                if (myTokenInfo.name != null)
-                                    username = myTokenInfo.name.surname + ", " + myTokenInfo.name.givenname + " - " + myTokenInfo.name.company;
-                                Internal.LogInfoMessage("authorized: " + username + (myTokenInfo.mail != null ? " (" + myTokenInfo.mail + ")" : "") + ", filemode: " + configload.opt_fwn + " (" + configload.opt_fw + ")", true);
+                                if (tokenInfo.name != null)
+                                    username = tokenInfo.name.surname + ", " + tokenInfo.name.givenname + " - " + tokenInfo.name.company;
+                                Internal.LogInfoMessage("authorized: " + username + (tokenInfo.mail != null ? " (" + tokenInfo.mail + ")" : "") + ", filemode: " + configload.opt_fwn + " (" + configload.opt_fw + ")", true);
                             }
                         }
                         else
@@ -292,10 +297,10 @@ namespace JalviRia.Service
                                 retry_lastdt = DateTime.Now;
                                 Internal.LogMessage("Unauthorized (next try@" + DateTime.Now.AddMinutes(retry_minutes) + ")", syrotor.logging.LogLevel.NOTICE, true);
                             }
-                            if (retry_cnt == 5 && retry_lastdt == DateTime.MinValue) { retry_minutes = 5; retry_lastdt = DateTime.Now; Internal.LogErrorMessage("Unauthorized (next try@" + DateTime.Now.AddMinutes(retry_minutes) + ")", true); }
-                            if (retry_cnt == 10 && retry_lastdt == DateTime.MinValue) { retry_minutes = 10; retry_lastdt = DateTime.Now; Internal.LogErrorMessage("Unauthorized (next try@" + DateTime.Now.AddMinutes(retry_minutes) + ")", true); }
-                            if (retry_cnt == 20 && retry_lastdt == DateTime.MinValue) { retry_minutes = 20; retry_lastdt = DateTime.Now; Internal.LogErrorMessage("Unauthorized (next try@" + DateTime.Now.AddMinutes(retry_minutes) + ")", true); }
-                            if (retry_cnt > 30 && retry_lastdt == DateTime.MinValue) { retry_minutes = 30; retry_lastdt = DateTime.Now; Internal.LogErrorMessage("Unauthorized (next try@" + DateTime.Now.AddMinutes(retry_minutes) + ")", true); }
+                            if (retry_cnt == 5 && retry_minutes < 5) { retry_minutes = 5; retry_lastdt = DateTime.Now; Internal.LogErrorMessage("Unauthorized (next try@" + DateTime.Now.AddMinutes(retry_minutes) + ")", true); }
+                            if (retry_cnt == 10 && retry_minutes < 10) { retry_minutes = 10; retry_lastdt = DateTime.Now; Internal.LogErrorMessage("Unauthorized (next try@" + DateTime.Now.AddMinutes(retry_minutes) + ")", true); }
+                            if (retry_cnt == 20 && retry_minutes < 20) { retry_minutes = 20; retry_lastdt = DateTime.Now; Internal.LogErrorMessage("Unauthorized (next try@" + DateTime.Now.AddMinutes(retry_minutes) + ")", true); }
+                            if (retry_cnt > 30 && retry_minutes < 30) { retry_minutes = 30; retry_lastdt = DateTime.Now; Internal.LogErrorMessage("Unauthorized (next try@" + DateTime.Now.AddMinutes(retry_minutes) + ")", true); }
 
                             timepassed = DateTime.Now.Subtract(retry_lastdt);
                             // A retry runs only after retry_minutes have fully passed since the
@@ -309,13 +314,17 @@ namespace JalviRia.Service
                                 CheckSelfServices();
 
                                 // Success sets isauth, so the next cycle is back in the normal
-                                // branch.
-                                if (isauth)
+                                // branch, and a later loss of authorization starts the back-off
+                                // again at one minute.
+                                var tokenInfo = myTokenInfo;
+                                if (isauth && tokenInfo != null)
                                 {
+                                    retry_cnt = 0;
+                                    retry_lastdt = DateTime.MinValue;
                                     String username = "";
-                                    if (myTokenInfo.name != null)
-                                        username = myTokenInfo.name.surname + ", " + myTokenInfo.name.givenname + " - " + myTokenInfo.name.company;
-                                    Internal.LogInfoMessage("authorized: " + username + (myTokenInfo.mail != null ? " (" + myTokenInfo.mail + ")" : "") + ", filemode: " + configload.opt_fwn + " (" + configload.opt_fw + ")", true);
+                                    if (tokenInfo.name != null)
+                                        username = tokenInfo.name.surname + ", " + tokenInfo.name.givenname + " - " + tokenInfo.name.company;
+                                    Internal.LogInfoMessage("authorized: " + username + (tokenInfo.mail != null ? " (" + tokenInfo.mail + ")" : "") + ", filemode: " + configload.opt_fwn + " (" + configload.opt_fw + ")", true);
                                 }
                             }
                         }

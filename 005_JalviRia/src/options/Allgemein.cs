@@ -446,9 +446,9 @@ namespace JalviRia.options
             // --- Protokoll
             if(cb_enlog.Checked)
             {
-                // Index 0 is the "---" entry, so logging switched on needs a real level and a
-                // non-empty folder before saving.
-                if( (cb_loglevel.SelectedIndex == 0) ||
+                // Index 0 is the "---" entry and -1 no entry, so logging switched on needs a real
+                // level and a non-empty folder before saving.
+                if( (cb_loglevel.SelectedIndex <= 0) ||
                     (t_logdir.Text == ""))
                 {
                     return false;

@@ -527,9 +527,14 @@ namespace JalviRia.options
         {
             KeyfileOrKeyValid = false;
             bindFwList = new BindingList<DataSourceListNamed>();
+            // mFwList tracks the entries of bindFwList, so a check adds each handler once.
+            mFwList = new Dictionary<string, string>();
 
             if (!String.IsNullOrWhiteSpace(configload.opt_fw))
+            {
                 bindFwList.Add(new DataSourceListNamed(configload.opt_fwn, configload.opt_fw));
+                mFwList[configload.opt_fw] = configload.opt_fwn;
+            }
 
             bindFwList.Add(new DataSourceListNamed(true));
 
@@ -753,7 +758,7 @@ namespace JalviRia.options
 
                 foreach (var hand in _tmpRemove)
                 {
-                    bindFwList.Remove(new DataSourceListNamed(mFwList[hand], hand));
+                    bindFwList.Remove(bindFwList.FirstOrDefault(f => f.Key == hand));
                     mFwList.Remove(hand);
                 }
 
