@@ -208,10 +208,7 @@ namespace Tests
         [Fact]
         public void OkBodyThatIsNoJsonIsAFailedCall()
         {
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            string prefix = StandIn.FreePrefix();
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();

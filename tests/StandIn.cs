@@ -14,13 +14,20 @@ namespace Tests
 
         public StandIn()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            Prefix = FreePrefix();
             Directory.CreateDirectory(Data);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "users.json"), Path.Combine(Data, "users.json"));
             Restart();
+        }
+
+        /// <summary>An http prefix on a loopback port that is free now.</summary>
+        public static string FreePrefix()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            return prefix;
         }
 
         public string OAuth => Prefix + "iooauth/";
