@@ -170,13 +170,13 @@ namespace ApiStandIn
                     return 200;
                 case "acp_getuserdata":
                     if ((session = FindSession(form["access_token"], true)) == null) return 401;
-                    User u2 = session.User;
+                    User adminUser = session.User;
                     result = new AdminUserDataResponse
                     {
-                        uid = u2.username, uidnumber = u2.uidnumber, mail = u2.mail, access_token = TokenOf(session),
-                        name = u2.name == null ? null : (u2.name.givenname + " " + u2.name.surname).Trim(),
-                        isadmin = 1, haveanyrights = u2.rights != null && u2.rights.Count > 0 ? 1 : 0, rights = u2.rights,
-                        clientid = (u2.client ?? new List<InternalClient>()).Select(c => c.id).ToList()
+                        uid = adminUser.username, uidnumber = adminUser.uidnumber, mail = adminUser.mail, access_token = TokenOf(session),
+                        name = adminUser.name == null ? null : (adminUser.name.givenname + " " + adminUser.name.surname).Trim(),
+                        isadmin = 1, haveanyrights = adminUser.rights != null && adminUser.rights.Count > 0 ? 1 : 0, rights = adminUser.rights,
+                        clientid = (adminUser.client ?? new List<InternalClient>()).Select(c => c.id).ToList()
                     };
                     return 200;
             }

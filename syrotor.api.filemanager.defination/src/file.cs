@@ -21,7 +21,6 @@ namespace syrotor.api.filemanager.defination
 
         public bool ShouldSerializecreated()
         {
-            DateTime dummy = created;
             // DateTime.MinValue is the default of an unset DateTime, so an unset creation time is
             // left out of the output.
             return (created > DateTime.MinValue);
@@ -41,13 +40,13 @@ namespace syrotor.api.filemanager.defination
             if (!ShouldSerializedata()) return "";
 
             String computeSHA1HashStr = string.Empty;
-            using (SHA1CryptoServiceProvider cryptoKeyBytes = new SHA1CryptoServiceProvider())
+            using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider())
             {
-                foreach (byte Key in cryptoKeyBytes.ComputeHash(data))
+                foreach (byte hashByte in sha1.ComputeHash(data))
                 {
                     // "x2" pads each byte to two digits, so 0x0A becomes "0a" and the length stays
                     // fixed.
-                    computeSHA1HashStr += Key.ToString("x2").ToLower();
+                    computeSHA1HashStr += hashByte.ToString("x2");
                 }
             }
             return computeSHA1HashStr;

@@ -45,12 +45,12 @@ public class ServiceToServiceElement : DataResponse
         // wildcard grants access.
         if (Rights != null)
         {
-            string[] ap = permission.Split('.');
-            string p = "";
-            foreach (string i in ap)
+            string[] parts = permission.Split('.');
+            string prefix = "";
+            foreach (string part in parts)
             {
-                p = p + ((p != "") ? "." : "") + i;
-                if (Rights.Contains(p + ".*"))
+                prefix = prefix + ((prefix != "") ? "." : "") + part;
+                if (Rights.Contains(prefix + ".*"))
                 {
                     return true;
                 }
@@ -84,19 +84,19 @@ public class ServiceToServiceElement : DataResponse
         }
 
         // A single clientid of 0 means any consumer; 0 among other ids does not.
-        if (this.clientid != null && this.clientid.Count > 0 && this.clientid.Count == 1 && this.clientid.Contains(0))
+        if (this.clientid != null && this.clientid.Count == 1 && this.clientid.Contains(0))
         {
             this.AnyConsumers = true;
         }
 
         // A single service with uidnumber 0 means any service.
-        if (this.service != null && this.service.Count > 0 && this.service.Count == 1 && this.service[0].uidnumber == 0)
+        if (this.service != null && this.service.Count == 1 && this.service[0].uidnumber == 0)
         {
             this.AnyServices = true;
         }
 
         // A single ip of "0" means any IP address.
-        if (this.ip != null && this.ip.Count > 0 && this.ip.Count == 1 && this.ip[0] == "0")
+        if (this.ip != null && this.ip.Count == 1 && this.ip[0] == "0")
         {
             this.AnyIPs = true;
         }

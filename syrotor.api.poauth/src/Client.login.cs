@@ -94,10 +94,10 @@ namespace syrotor.api.poauth
 		/// </summary>
 		public void LoginAsync(string Username, string Password, uint mno = 0, uint mid = 0, bool service = false)
 		{
-			LoginDefination td = Login;
+			LoginDefination call = Login;
 			// No state object is passed; the callback recovers the delegate from the AsyncResult
 			// instead.
-			td.BeginInvoke(Username, Password, mno, mid, service, new AsyncCallback(LoginCallback), null);
+			call.BeginInvoke(Username, Password, mno, mid, service, new AsyncCallback(LoginCallback), null);
 		}
 
 		public delegate void AsyncContentDataHandler(ContentDataResponse o);
@@ -121,8 +121,8 @@ namespace syrotor.api.poauth
 
 		public void LoginDataContentAsync(string Username, string Password, uint mno = 0, uint mid = 0, bool service = false)
 		{
-			LoginDataContentDefination td = LoginDataContent;
-			td.BeginInvoke(Username, Password, mno, mid, service, new AsyncCallback(LoginDataContentCallback), null);
+			LoginDataContentDefination call = LoginDataContent;
+			call.BeginInvoke(Username, Password, mno, mid, service, new AsyncCallback(LoginDataContentCallback), null);
 		}
 
 		/// <summary>
@@ -179,7 +179,7 @@ namespace syrotor.api.poauth
 			{
 				request.AddParameter("mid", mid);
 			}
-			if(service == true)
+			if (service)
 			{
 				request.AddParameter("service", "1");
 			}
@@ -254,8 +254,8 @@ namespace syrotor.api.poauth
 		private delegate DataResponse GetUserdataDefination(string AccessToken, string softwareid = null);
 		public void GetUserdataAsync(string AccessToken, string softwareid = null)
 		{
-			GetUserdataDefination td = GetUserdata;
-			td.BeginInvoke(AccessToken, softwareid, new AsyncCallback(GetUserdataCallback), null);
+			GetUserdataDefination call = GetUserdata;
+			call.BeginInvoke(AccessToken, softwareid, new AsyncCallback(GetUserdataCallback), null);
 		}
 
 		public DataResponse GetUserdata(string AccessToken, string softwareid = null)
@@ -419,8 +419,8 @@ namespace syrotor.api.poauth
 		private delegate ExtendDataResponse GetExtendUserdataDefination(string AccessToken);
 		public void GetExtendUserdataAsync(string AccessToken)
 		{
-			GetExtendUserdataDefination td = GetExtendUserdata;
-			td.BeginInvoke(AccessToken, new AsyncCallback(GetExtendUserdataCallback), null);
+			GetExtendUserdataDefination call = GetExtendUserdata;
+			call.BeginInvoke(AccessToken, new AsyncCallback(GetExtendUserdataCallback), null);
 		}
 
 
