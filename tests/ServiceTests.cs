@@ -156,12 +156,12 @@ namespace Tests
                 })).ToList();
                 writers.ForEach(w => w.Start());
                 writers.ForEach(w => w.Join());
-                Assert.Equal(80000, Internal.TLogQuery.Count);
+                Assert.Equal(80000, Internal.TLogQueue.Count);
             }
             finally
             {
                 Internal.ClientUIDebug = false;
-                Internal.TLogQuery.Clear();
+                Internal.TLogQueue.Clear();
             }
         }
 

@@ -75,18 +75,18 @@ namespace JalviRia
 
         /// <summary>
         /// Queue&lt;T&gt; is not thread-safe, and volatile only covers reads of the field reference,
-        /// so it is only enqueued, or dequeued, under lock (TLogQuery).
+        /// so it is only enqueued, or dequeued, under lock (TLogQueue).
         /// </summary>
-        internal static volatile System.Collections.Generic.Queue<TLog> TLogQuery = new System.Collections.Generic.Queue<TLog>();
+        internal static volatile System.Collections.Generic.Queue<TLog> TLogQueue = new System.Collections.Generic.Queue<TLog>();
         internal static bool ThreadsActive = true;
 
         /// <summary>
-        /// One on-screen debug line: D is the time it was queued and T is the prefixed text.
+        /// One on-screen debug line: the time it was queued and the prefixed text.
         /// </summary>
         public struct TLog
         {
-            public DateTime D;
-            public string T;
+            public DateTime Time;
+            public string Text;
         }
 
         /// <summary>
@@ -99,20 +99,20 @@ namespace JalviRia
             // message text.
             if (ClientUIDebug)
             {
-                lock (TLogQuery)
+                lock (TLogQueue)
                 {
                     if (ColState == 0)
-                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^7[Debug] ^0" + Message });
+                        TLogQueue.Enqueue(new TLog() { Time = DateTime.Now, Text = "^7[Debug] ^0" + Message });
                     if (ColState == 1)
-                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^0[Info] ^0" + Message });
+                        TLogQueue.Enqueue(new TLog() { Time = DateTime.Now, Text = "^0[Info] ^0" + Message });
                     if (ColState == 2)
-                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^3[Warn] ^0" + Message });
+                        TLogQueue.Enqueue(new TLog() { Time = DateTime.Now, Text = "^3[Warn] ^0" + Message });
                     if (ColState == 3)
-                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^1[Error] ^0" + Message });
+                        TLogQueue.Enqueue(new TLog() { Time = DateTime.Now, Text = "^1[Error] ^0" + Message });
                     if (ColState == 4)
-                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^8[Fatal] ^0" + Message });
+                        TLogQueue.Enqueue(new TLog() { Time = DateTime.Now, Text = "^8[Fatal] ^0" + Message });
                     if (ColState == 5)
-                        TLogQuery.Enqueue(new TLog() { D = DateTime.Now, T = "^0[Verbose] ^0" + Message });
+                        TLogQueue.Enqueue(new TLog() { Time = DateTime.Now, Text = "^0[Verbose] ^0" + Message });
                 }
             }
             // The console line carries only the short time, e.g. "[14:05 - ERR - ]: msg", so the

@@ -43,7 +43,7 @@ namespace JalviRia
 
         private Dictionary<int, string> LastKeyPull = new Dictionary<int, string>();//lastcall
         private string LastKeyFileContext = "";
-        private bool misauth = false;
+        private bool isauth = false;
 
         private bool Running = true;
 
@@ -301,7 +301,7 @@ namespace JalviRia
             {
                 // A null token info drops the signed-in state, and the worker waits for a new
                 // token.
-                misauth = false;
+                isauth = false;
             }
             UserInfo = TokenInfo;
         }
@@ -312,8 +312,8 @@ namespace JalviRia
 
             bool isvalid = false;
             // INTERVALL is in minutes. For example, 5 gives 300 seconds between rounds.
-            int getcon = configload.CFG.INTERVALL * 60;
-            int okwrittime = configload.CFG.I1;//Write time out
+            int intervalSeconds = configload.CFG.INTERVALL * 60;
+            int settleSeconds = configload.CFG.I1;//Write time out
             int max_ack_file = 5;
 
             DateTime lastconfigcall = DateTime.MinValue;
@@ -323,27 +323,27 @@ namespace JalviRia
 
 
             List<syrotor.api.filemanager.defination.ConfigVehicle> myvehicles = new List<syrotor.api.filemanager.defination.ConfigVehicle>();
-            Dictionary<string, string> fwfroom = new Dictionary<string, string>();
+            Dictionary<string, string> serverHandlers = new Dictionary<string, string>();
 
             do
             {
-                // misauth means a token and user info are both present. It turns true only once
+                // isauth means a token and user info are both present. It turns true only once
                 // both events have delivered values, and isvalid is cleared so the config is
                 // fetched again after each new sign-in.
-                if (!misauth)
+                if (!isauth)
                 {
                     isvalid = false;
                     if (UserInfo != null && !string.IsNullOrWhiteSpace(_tokenforaction))
                     {
-                        misauth = true;
+                        isauth = true;
                     }
                 }
-                if (misauth)//coninfo ok
+                if (isauth)//coninfo ok
                 {
                     TimeSpan ts = DateTime.Now.Subtract(lastconfigcall);
                     // Config and transfer run once at start and then only after INTERVALL minutes
                     // have passed. The loop itself wakes every second.
-                    if (ts.TotalSeconds > getcon || lastconfigcall == DateTime.MinValue)
+                    if (ts.TotalSeconds > intervalSeconds || lastconfigcall == DateTime.MinValue)
                     {
                         lastconfigcall = DateTime.Now;
 
@@ -352,24 +352,24 @@ namespace JalviRia
                         // sign-in reset clears isvalid.
                         if (!isvalid)
                         {
-                            syrotor.api.filemanager.Client.Config cr2 = fmclient.GetConfig(_tokenforaction, false, false, 0, Internal.TryGetNumber(configload.opt_mno));
+                            syrotor.api.filemanager.Client.Config configResult = fmclient.GetConfig(_tokenforaction, false, false, 0, Internal.TryGetNumber(configload.opt_mno));
                             bool setauth = true;
                             
                             
 
-                            if (cr2.State == System.Net.HttpStatusCode.OK)
+                            if (configResult.State == System.Net.HttpStatusCode.OK)
                             {
-                                if (cr2.Data.availablehandler != null)
+                                if (configResult.Data.availablehandler != null)
                                 {
-                                    fwfroom = cr2.Data.availablehandler;    
+                                    serverHandlers = configResult.Data.availablehandler;    
                                 }
                                 else
                                 {
-                                    fwfroom = new Dictionary<string, string>();
+                                    serverHandlers = new Dictionary<string, string>();
                                 }
-                                if (cr2.Data.availablevehicle != null)
+                                if (configResult.Data.availablevehicle != null)
                                 {
-                                    myvehicles = cr2.Data.availablevehicle;
+                                    myvehicles = configResult.Data.availablevehicle;
                                 }
                                 else
                                 {
@@ -379,10 +379,10 @@ namespace JalviRia
                             else
                             {
                                 myvehicles = new List<syrotor.api.filemanager.defination.ConfigVehicle>();
-                                fwfroom = new Dictionary<string, string>();
-                                if (cr2.State == System.Net.HttpStatusCode.Unauthorized)
+                                serverHandlers = new Dictionary<string, string>();
+                                if (configResult.State == System.Net.HttpStatusCode.Unauthorized)
                                 {
-                                    misauth = false;
+                                    isauth = false;
                                     Internal.IOAuth.ResetAuth();
                                 }
                                 else
@@ -394,19 +394,19 @@ namespace JalviRia
                                 }
                             }
 
-                            if (misauth && setauth)
+                            if (isauth && setauth)
                             {
                                 
                                 // The configured handler must be among those the server offers. If
                                 // there is exactly one other, it is adopted and the stored state
                                 // is reset. Any other case stops the service.
-                                if(fwfroom.ContainsKey(configload.opt_fw))
+                                if(serverHandlers.ContainsKey(configload.opt_fw))
                                 {
                                     isvalid = true;
                                     int refnos = 0;
-                                    foreach (syrotor.api.filemanager.defination.ConfigVehicle vh2 in myvehicles)
+                                    foreach (syrotor.api.filemanager.defination.ConfigVehicle vehicle in myvehicles)
                                     {
-                                        if (!string.IsNullOrWhiteSpace(vh2.refno))
+                                        if (!string.IsNullOrWhiteSpace(vehicle.refno))
                                         {
                                             refnos++;
                                         }
@@ -416,11 +416,11 @@ namespace JalviRia
                                         Internal.LogMessage("No vehicles with refno!", LogLevel.Error);
                                     }
                                 }
-                                else if (fwfroom.Count == 1)
+                                else if (serverHandlers.Count == 1)
                                 {
                                     string key = "";
                                     string val = "";
-                                    foreach (KeyValuePair<string,string> kv in fwfroom)
+                                    foreach (KeyValuePair<string,string> kv in serverHandlers)
                                     {
                                         key = kv.Key;
                                         val = kv.Value;
@@ -442,84 +442,78 @@ namespace JalviRia
                         {
                             if (Directory.Exists(configload.CFG.S2))
                             {
-                                string[] fls = Directory.GetFiles(configload.CFG.S2);
-                                List<FileInfo> NF = new List<FileInfo>();
-                                foreach (string f in fls)
+                                string[] paths = Directory.GetFiles(configload.CFG.S2);
+                                List<FileInfo> settledFiles = new List<FileInfo>();
+                                foreach (string path in paths)
                                 {
-                                    FileInfo fi = new FileInfo(f);
-                                    TimeSpan ts_ = DateTime.Now.Subtract(fi.LastWriteTime);
+                                    FileInfo fi = new FileInfo(path);
+                                    TimeSpan sinceWrite = DateTime.Now.Subtract(fi.LastWriteTime);
                                     // Only files not written for more than I1 seconds are sent, so
                                     // a file still being written into S2 is left for a later
                                     // round.
-                                    if (ts_.TotalSeconds > okwrittime)
+                                    if (sinceWrite.TotalSeconds > settleSeconds)
                                     {
-                                        NF.Add(fi);
+                                        settledFiles.Add(fi);
                                     }
                                 }
-                                if (NF.Count > 0)
+                                if (settledFiles.Count > 0)
                                 {
 
-                                    FileInfo[] TOSend = NF.ToArray();
+                                    FileInfo[] toSend = settledFiles.ToArray();
                                     // Sorted with DateCompareFileInfo and then reversed, so files
                                     // go out in the opposite of that comparer's order.
-                                    Array.Sort(TOSend, new DateCompareFileInfo());
-                                    Array.Reverse(TOSend);
+                                    Array.Sort(toSend, new DateCompareFileInfo());
+                                    Array.Reverse(toSend);
 
-                                    List<syrotor.api.filemanager.defination.File> CSIVs = new List<syrotor.api.filemanager.defination.File>();
+                                    List<syrotor.api.filemanager.defination.File> sendFiles = new List<syrotor.api.filemanager.defination.File>();
                                     Dictionary<string, FileInfo> NameToFI = new Dictionary<string, FileInfo>();
-                                    foreach (FileInfo fi in TOSend)
+                                    foreach (FileInfo fi in toSend)
                                     {
-                                        // A push that returned Unauthorized clears misauth.
+                                        // A push that returned Unauthorized clears isauth.
                                         // Stopping here keeps the remaining files on disk until
                                         // the next round after a new sign-in.
-                                        if (!misauth)
+                                        if (!isauth)
                                         {
                                             break;//break loading, perform auth again
                                         }
 
-                                        syrotor.api.filemanager.defination.File CSIV = new syrotor.api.filemanager.defination.File();
-                                        CSIV.name = fi.Name;
-                                        CSIV.created = fi.CreationTimeUtc;
-                                        CSIV.data = File.ReadAllBytes(fi.FullName);
-                                        CSIVs.Add(CSIV);
+                                        syrotor.api.filemanager.defination.File sendFile = new syrotor.api.filemanager.defination.File();
+                                        sendFile.name = fi.Name;
+                                        sendFile.created = fi.CreationTimeUtc;
+                                        sendFile.data = File.ReadAllBytes(fi.FullName);
+                                        sendFiles.Add(sendFile);
                                         // Keyed by lower-case name because the server's state
                                         // entries are matched case-insensitively in
                                         // ProcSendReciveFileList. Two files whose names differ
                                         // only in case share one entry, and the later one wins.
-                                        NameToFI[CSIV.name.ToLower()] = fi;
+                                        NameToFI[sendFile.name.ToLower()] = fi;
                                         // Files go out in batches of max_ack_file (5). For 12
                                         // settled files this makes pushes of 5, 5 and 2.
-                                        if (CSIVs.Count >= max_ack_file)
+                                        if (sendFiles.Count >= max_ack_file)
                                         {
-                                            ProcSendReciveFileList(CSIVs, NameToFI);
+                                            ProcSendReciveFileList(sendFiles, NameToFI);
 
-                                            CSIVs = null;
-                                            CSIVs = new List<syrotor.api.filemanager.defination.File>();
-                                            NameToFI = null;
+                                            sendFiles = new List<syrotor.api.filemanager.defination.File>();
                                             NameToFI = new Dictionary<string, FileInfo>();
                                         }
                                     }
-                                    if (CSIVs.Count > 0)
+                                    if (sendFiles.Count > 0)
                                     {
-                                        if (misauth)
+                                        if (isauth)
                                         {
-                                            ProcSendReciveFileList(CSIVs, NameToFI);
+                                            ProcSendReciveFileList(sendFiles, NameToFI);
                                         }
-                                        CSIVs = null;
-                                        CSIVs = new List<syrotor.api.filemanager.defination.File>();
-                                        NameToFI = null;
-                                        NameToFI = new Dictionary<string, FileInfo>();
                                     }
                                 }
                             }
                             if (Directory.Exists(configload.CFG.S1))
                             {
-                                syrotor.api.filemanager.Client.PullResponse cr = fmclient.Pull(_tokenforaction, false, false, 0, Internal.TryGetNumber(configload.opt_mno), configload.opt_fw,configload.CFG.USEPREFCODE,LastKeyPull);
-                                if (cr.State == System.Net.HttpStatusCode.OK)
+                                syrotor.api.filemanager.Client.PullResponse pullResult = fmclient.Pull(_tokenforaction, false, false, 0, Internal.TryGetNumber(configload.opt_mno), configload.opt_fw,configload.CFG.USEPREFCODE,LastKeyPull);
+                                if (pullResult.State == System.Net.HttpStatusCode.OK)
                                 {
-                                    if (cr.Data.files != null && cr.Data.files.Count > 0)
+                                    if (pullResult.Data.files != null && pullResult.Data.files.Count > 0)
                                     {
-                                        foreach (syrotor.api.filemanager.defination.File sfile in cr.Data.files)
+                                        foreach (syrotor.api.filemanager.defination.File sfile in pullResult.Data.files)
                                         {
                                             Internal.LogMessage("Recive file: " + sfile.name + " " + sfile.data.Length + " " + sfile.created.ToString(), LogLevel.Verbose);
                                             try
@@ -570,9 +564,9 @@ namespace JalviRia
                                     // The pull position is stored only after an OK response. An
                                     // empty or missing pulllist clears it, so the next pull sends
                                     // no keys.
-                                    if (cr.Data.pulllist != null && cr.Data.pulllist.Count > 0)
+                                    if (pullResult.Data.pulllist != null && pullResult.Data.pulllist.Count > 0)
                                     {
-                                        LastKeyPull = cr.Data.pulllist;
+                                        LastKeyPull = pullResult.Data.pulllist;
                                     }
                                     else
                                     {
@@ -582,12 +576,12 @@ namespace JalviRia
                                     // from the same position instead of receiving files again.
                                     SetLastKeys();
                                 }
-                                else if (cr.State != System.Net.HttpStatusCode.NoContent)
+                                else if (pullResult.State != System.Net.HttpStatusCode.NoContent)
                                 {
-                                    Internal.LogMessage("Recive error: (" + cr.State + ") " + cr.ExceptionMessage, LogLevel.Error);
-                                    if (cr.State == System.Net.HttpStatusCode.Unauthorized)
+                                    Internal.LogMessage("Recive error: (" + pullResult.State + ") " + pullResult.ExceptionMessage, LogLevel.Error);
+                                    if (pullResult.State == System.Net.HttpStatusCode.Unauthorized)
                                     {
-                                        misauth = false;
+                                        isauth = false;
                                         Internal.IOAuth.ResetAuth();
                                     }
                                 }
@@ -626,20 +620,20 @@ namespace JalviRia
             
         }
 
-        void ProcSendReciveFileList(List<syrotor.api.filemanager.defination.File> CSILES, Dictionary<string, FileInfo> NameToFI)
+        void ProcSendReciveFileList(List<syrotor.api.filemanager.defination.File> files, Dictionary<string, FileInfo> NameToFI)
         {
-            foreach (syrotor.api.filemanager.defination.File sfiles in CSILES)
+            foreach (syrotor.api.filemanager.defination.File sendFile in files)
             {
-                Internal.LogMessage("Sending: " + sfiles.name + " " + sfiles.data.Length + " " + sfiles.created.ToString(), LogLevel.Verbose);
+                Internal.LogMessage("Sending: " + sendFile.name + " " + sendFile.data.Length + " " + sendFile.created.ToString(), LogLevel.Verbose);
             }
-            syrotor.api.filemanager.Client.PushResponse cr = fmclient.Push(_tokenforaction, false, false, 0, Internal.TryGetNumber(configload.opt_mno),configload.opt_fw, configload.CFG.USEPREFCODE, CSILES);
-            if (cr.State == System.Net.HttpStatusCode.OK)
+            syrotor.api.filemanager.Client.PushResponse pushResult = fmclient.Push(_tokenforaction, false, false, 0, Internal.TryGetNumber(configload.opt_mno),configload.opt_fw, configload.CFG.USEPREFCODE, files);
+            if (pushResult.State == System.Net.HttpStatusCode.OK)
             {
-                Internal.LogMessage("Push: (" + cr.State + ") " + cr.ExceptionMessage + ", code: " + cr.Data.state + (cr.Data.files != null && cr.Data.files.Count > 0 ? ", files: " + cr.Data.files.Count : "") + (cr.Data.states != null && cr.Data.states.Count > 0 ? ", statecount: " + cr.Data.states.Count : ""), LogLevel.Verbose);
+                Internal.LogMessage("Push: (" + pushResult.State + ") " + pushResult.ExceptionMessage + ", code: " + pushResult.Data.state + (pushResult.Data.files != null && pushResult.Data.files.Count > 0 ? ", files: " + pushResult.Data.files.Count : "") + (pushResult.Data.states != null && pushResult.Data.states.Count > 0 ? ", statecount: " + pushResult.Data.states.Count : ""), LogLevel.Verbose);
 
-                if (cr.Data.states != null && cr.Data.states.Count > 0)
+                if (pushResult.Data.states != null && pushResult.Data.states.Count > 0)
                 {
-                    foreach (syrotor.api.filemanager.defination.State stat in cr.Data.states)
+                    foreach (syrotor.api.filemanager.defination.State stat in pushResult.Data.states)
                     {
                         Internal.LogMessage(stat.name + " state: (" + stat.state + ") " + stat.exception + ", message: " + stat.message, LogLevel.Verbose);
 
@@ -671,9 +665,9 @@ namespace JalviRia
                 // as in the pull path. If S1 is missing they are dropped with an error.
                 if (Directory.Exists(configload.CFG.S1))
                 {
-                    if (cr.Data.files != null && cr.Data.files.Count > 0)
+                    if (pushResult.Data.files != null && pushResult.Data.files.Count > 0)
                     {
-                        foreach (syrotor.api.filemanager.defination.File sfile in cr.Data.files)
+                        foreach (syrotor.api.filemanager.defination.File sfile in pushResult.Data.files)
                         {
                             Internal.LogMessage("Recive file: " + sfile.name + " " + sfile.data.Length + " " + sfile.created.ToString(), LogLevel.Verbose);
                             try
@@ -717,14 +711,14 @@ namespace JalviRia
                     return;
                 }
             }
-            else if (cr.State != System.Net.HttpStatusCode.NoContent)
+            else if (pushResult.State != System.Net.HttpStatusCode.NoContent)
             {
-                Internal.LogMessage("Push error: (" + cr.State + ") " + cr.ExceptionMessage, LogLevel.Error);
-                // Unauthorized clears misauth and resets the token. The worker loop then waits for
+                Internal.LogMessage("Push error: (" + pushResult.State + ") " + pushResult.ExceptionMessage, LogLevel.Error);
+                // Unauthorized clears isauth and resets the token. The worker loop then waits for
                 // a new token before doing further work.
-                if (cr.State == System.Net.HttpStatusCode.Unauthorized)
+                if (pushResult.State == System.Net.HttpStatusCode.Unauthorized)
                 {
-                    misauth = false;
+                    isauth = false;
                     Internal.IOAuth.ResetAuth();
                 }
             }
@@ -803,18 +797,18 @@ namespace JalviRia
                 // Entries without exactly one comma are skipped.
                 if (LastKeyFileContext != "" && LastKeyFileContext.Contains(","))
                 {
-                    string[] sptc = LastKeyFileContext.Split(';');
-                    foreach (string e in sptc)
+                    string[] entries = LastKeyFileContext.Split(';');
+                    foreach (string entry in entries)
                     {
-                        if (e != "")
+                        if (entry != "")
                         {
-                            string[] se = e.Split(',');
-                            if (se.Length == 2)
+                            string[] parts = entry.Split(',');
+                            if (parts.Length == 2)
                             {
                                 // A non-numeric or non-positive id becomes 0, so several bad ids
                                 // collapse into the single key 0.
-                                int cid = TryGetNumber(se[0]);
-                                LastKeyPull[cid] = se[1];
+                                int id = TryGetNumber(parts[0]);
+                                LastKeyPull[id] = parts[1];
                             }
                         }
                     }

@@ -99,9 +99,9 @@ namespace JalviRia.Service
                 // #1 try refresh
                 if (!String.IsNullOrWhiteSpace(refresh_token) && refresh_token_validtocheck > DateTime.UtcNow)
                 {
-                    var RefreshResponse = myOAuthClient.Refresh(refresh_token);
-                    if (RefreshResponse.State == HttpStatusCode.OK)
-                        SetTokenData(RefreshResponse.Data.access_token, (int)RefreshResponse.Data.acc_expires_in, RefreshResponse.Data.refresh_token, (int)RefreshResponse.Data.ref_expires_in);
+                    var refresh = myOAuthClient.Refresh(refresh_token);
+                    if (refresh.State == HttpStatusCode.OK)
+                        SetTokenData(refresh.Data.access_token, (int)refresh.Data.acc_expires_in, refresh.Data.refresh_token, (int)refresh.Data.ref_expires_in);
                     else
                     {
                         // Dropping the refresh token makes later cycles go straight to logon
@@ -172,10 +172,10 @@ namespace JalviRia.Service
 
         private void LogonMyService()
         {
-            var LoginResponse = myOAuthClient.Login(_user, _pwd, _mno, 0, true);
-            if (LoginResponse.State == HttpStatusCode.OK)
+            var login = myOAuthClient.Login(_user, _pwd, _mno, 0, true);
+            if (login.State == HttpStatusCode.OK)
             {
-                SetTokenData(LoginResponse.Data.access_token, LoginResponse.Data.acc_expires_in, LoginResponse.Data.refresh_token, LoginResponse.Data.ref_expires_in);
+                SetTokenData(login.Data.access_token, login.Data.acc_expires_in, login.Data.refresh_token, login.Data.ref_expires_in);
             }
             else
                 isauth = false;
@@ -195,10 +195,10 @@ namespace JalviRia.Service
 
             // New tokens only count as authorized once the extended user data loads. Otherwise
             // everything is cleared and listeners get null.
-            var ExtendDataResponse = myOAuthClient.GetExtendUserdata(this.access_token);
-            if(ExtendDataResponse.State == HttpStatusCode.OK)
+            var userdata = myOAuthClient.GetExtendUserdata(this.access_token);
+            if(userdata.State == HttpStatusCode.OK)
             {
-                myTokenInfo = ExtendDataResponse.Data;
+                myTokenInfo = userdata.Data;
 
                 isauth = true;
 
@@ -250,7 +250,7 @@ namespace JalviRia.Service
             int retry_minutes = 1;
 
             // Forces one check at startup, while isauth is still false.
-            bool need1stup = true;
+            bool needFirstCheck = true;
             double refreshcycle_s = 20; // check every 20 seconds
             DateTime refreshcycle_lastdt = DateTime.MinValue;
 
@@ -266,13 +266,13 @@ namespace JalviRia.Service
 
                         // While authorized, tokens are checked every cycle. Once authorization is
                         // lost, the retry branch below takes over.
-                        if (isauth || need1stup)
+                        if (isauth || needFirstCheck)
                         {
                             bool wasauthok = isauth;
 
                             CheckSelfServices();
 
-                            need1stup = false;
+                            needFirstCheck = false;
 
                             // Logs only the change from unauthorized to authorized, not every
                             // successful check. The token info is read once, as another thread's
