@@ -515,13 +515,9 @@ namespace JalviRia.options
         {
             if (!KeyfileOrKeyValid)
                 return false;
-            if (c_FwList == null || !c_FwList.Use)
+            if (SelectedFw == null || !SelectedFw.Use)
                 return false;
             return true;
-        }
-        internal void SetFromCfg2()
-        {
-
         }
         internal void SetFromCfg()
         {
@@ -546,7 +542,7 @@ namespace JalviRia.options
             cb_fm.SelectedText = "";
             cb_fm.ResetText();
             cb_fm.SelectedItem = bindFwList[0];
-            c_FwList = bindFwList[0];
+            SelectedFw = bindFwList[0];
             cb_fm.Enabled = bindFwList.Count > 1;
 
 
@@ -563,7 +559,7 @@ namespace JalviRia.options
             n_msend.Value = configload.CFG.INTERVALL < 1 ? 1 : configload.CFG.INTERVALL;
             m_xolder.Value = configload.CFG.I1 < 10 ? 10 : configload.CFG.I1;
         }
-        private void SetValidPics2(bool state)
+        private void SetValidPics(bool state)
         {
             this.KeyfileOrKeyValid = state;
             if (this.KeyfileOrKeyValid)
@@ -592,16 +588,16 @@ namespace JalviRia.options
         }
         internal void SetCfg()
         {
-            if (this.KeyfileOrKeyValid && c_FwList.Use)
+            if (this.KeyfileOrKeyValid && SelectedFw.Use)
             {
                 configload.opt_usr = this.opt_usr.Text;
                 configload.opt_mno = this.opt_mno.Text;
 
                 if (opt_pwd1.Text != "")
-                    configload.opt_pwd = Validater.MD5(opt_pwd1.Text) ? opt_pwd1.Text.ToLower() : Validater.CalculateMD5Hash(opt_pwd1.Text.ToString()).ToLower();
+                    configload.opt_pwd = Validater.MD5(opt_pwd1.Text) ? opt_pwd1.Text.ToLower() : Validater.CalculateMD5Hash(opt_pwd1.Text).ToLower();
 
-                configload.opt_fwn = c_FwList.Name;
-                configload.opt_fw = c_FwList.Key;
+                configload.opt_fwn = SelectedFw.Name;
+                configload.opt_fw = SelectedFw.Key;
 
                 configload.CFG.INTERVALL = (int)n_msend.Value;
                 configload.CFG.I1 = (int)m_xolder.Value;
@@ -669,7 +665,7 @@ namespace JalviRia.options
             return 0;
         }
 
-        private void SetLoginEnabnle(bool p)
+        private void SetLoginEnabled(bool p)
         {
             opt_usr.Enabled = p;
             opt_mno.Enabled = p;
@@ -679,26 +675,21 @@ namespace JalviRia.options
 
         private bool CheckInitTestApiClient()
         {
-            if (true)
+            string _apiuser = opt_usr.Text;
+            uint _apimno = Internal.TryGetNumber(opt_mno.Text);
+            string _apipass = opt_pwd1.Text == "" ? configload.opt_pwd : opt_pwd1.Text;
+            _apipass = Validater.MD5(_apipass) ? _apipass.ToLower() : Validater.CalculateMD5Hash(_apipass).ToLower();
+
+            if (authclient == null)
             {
-                string _apiuser = opt_usr.Text;
-                uint _apimade = Internal.TryGetNumber(opt_mno.Text);
-                string _apipass = opt_pwd1.Text == "" ? configload.opt_pwd : opt_pwd1.Text;
-                _apipass = Validater.MD5(_apipass) ? _apipass.ToLower() : Validater.CalculateMD5Hash(_apipass).ToLower();
+                authclient = new Client(Internal.OAUTHENDPOINT, null, null, false);
+                authclient.LoginEvent += Authclient_LoginEvent;
+                authclient.GetExtendUserdataEvent += Authclient_GetExtendUserdataEvent;
 
-                if (authclient == null)
-                {
-                    authclient = new Client(Internal.OAUTHENDPOINT, null, null, false);
-                    authclient.LoginEvent += Authclient_LoginEvent;
-                    authclient.GetExtendUserdataEvent += Authclient_GetExtendUserdataEvent;
-
-                    authclient.LoginAsync(_apiuser, _apipass, _apimade, 0, false);
-                }
-                else
-                    authclient.LoginAsync(_apiuser, _apipass, _apimade, 0, false);
-
-
+                authclient.LoginAsync(_apiuser, _apipass, _apimno, 0, false);
             }
+            else
+                authclient.LoginAsync(_apiuser, _apipass, _apimno, 0, false);
 
             return true;
         }
@@ -764,9 +755,9 @@ namespace JalviRia.options
 
                 cb_fm.Enabled = bindFwList.Count > 1;
 
-                SetValidPics2(cb_fm.Enabled);
+                SetValidPics(cb_fm.Enabled);
                 b_checkKey.Enabled = true;
-                SetLoginEnabnle(true);
+                SetLoginEnabled(true);
 
                 string _Username = "";
                 if (authapiuser.name != null)
@@ -778,8 +769,8 @@ namespace JalviRia.options
             {
                 VerifiedFWKeys = new List<string>();
                 authapiuser = new InternalDataResponse();
-                SetValidPics2(false);
-                SetLoginEnabnle(true);
+                SetValidPics(false);
+                SetLoginEnabled(true);
                 lcuruser.Text = "Fehler: " + o.State + " " + o.ExceptionMessage;
                 b_checkKey.Enabled = true;
             }
@@ -804,21 +795,21 @@ namespace JalviRia.options
                 _lastLogin = null;
                 VerifiedFWKeys = new List<string>();
                 authapiuser = new InternalDataResponse();
-                SetValidPics2(false);
-                SetLoginEnabnle(true);
+                SetValidPics(false);
+                SetLoginEnabled(true);
                 lcuruser.Text = "Fehler: " + o.State + " " + o.ExceptionMessage;
                 b_checkKey.Enabled = true;
             }
         }
 
-        DataSourceListNamed c_FwList { get; set; }
+        DataSourceListNamed SelectedFw { get; set; }
 
         private void b_checkKey_Click(object sender, EventArgs e)
         {
             this.KeyfileOrKeyValid = false;
             if (this.CheckCanSaveSettings())
             {
-                SetLoginEnabnle(false);
+                SetLoginEnabled(false);
                 b_checkKey.Enabled = false;
                 CheckInitTestApiClient();
 
@@ -829,10 +820,10 @@ namespace JalviRia.options
         {
             if (cb_fm.Enabled)
             {
-                c_FwList = (DataSourceListNamed)cb_fm.SelectedItem;
-                if (c_FwList.Use)
+                SelectedFw = (DataSourceListNamed)cb_fm.SelectedItem;
+                if (SelectedFw.Use)
                 {
-                    if (!VerifiedFWKeys.Contains(c_FwList.Key))
+                    if (!VerifiedFWKeys.Contains(SelectedFw.Key))
                     {
                         KeyfileOrKeyValid = false;
                     }
