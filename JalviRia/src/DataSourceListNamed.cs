@@ -27,7 +27,7 @@ namespace JalviRia
         /// The argument is ignored. This always builds the disabled "- Keine -" entry with an empty
         /// Key.
         /// </summary>
-        public DataSourceListNamed(bool Emty)
+        public DataSourceListNamed(bool Empty)
         {
             Name = "- Keine -";
             Use = false;

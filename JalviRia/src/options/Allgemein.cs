@@ -49,9 +49,9 @@ namespace JalviRia.options
 			// Controls is already filled here because InitializeComponent ran first; only direct
 			// children get the hover handler, so a control later nested in a container shows no
 			// help text.
-			foreach( object ob in this.Controls)
+			foreach( Control control in this.Controls)
 			{
-				((Control)ob).MouseHover +=new System.EventHandler(InfoText.global_MouseHover);
+				control.MouseHover +=new System.EventHandler(InfoText.global_MouseHover);
 			}
 			// --- Daten einstellen
 			cb_loglevel.Tag		= 1;
