@@ -44,8 +44,18 @@ namespace Tests
 
         public string Log()
         {
-            try { return string.Concat(Directory.GetFiles(Logs, "*.log").Select(File.ReadAllText)); }
+            try { return string.Concat(Directory.GetFiles(Logs, "*.log").Select(ReadShared)); }
             catch (IOException) { return ""; }
+        }
+
+        /// <summary>
+        /// Reads a file that the service may be writing meanwhile: Mono refuses a writer of the same process while a
+        /// reader shares only reading (as File.ReadAllText does), and the service's thread would end on that error.
+        /// </summary>
+        public static string ReadShared(string path)
+        {
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
 
         public static void WaitFor(Func<bool> condition)
@@ -82,13 +92,13 @@ namespace Tests
 
                 setup.App.DoOnStart(new string[0]);
                 string lastKeys = Path.Combine(setup.Root, "data", "last", "lastKeys.file");
-                ServiceSetup.WaitFor(() => File.Exists(lastKeys) && File.ReadAllText(lastKeys) != "");
+                ServiceSetup.WaitFor(() => File.Exists(lastKeys) && ServiceSetup.ReadShared(lastKeys) != "");
 
                 Assert.False(File.Exists(settled));
                 Assert.True(File.Exists(fresh));
                 Assert.Equal("L1", File.ReadAllText(Path.Combine(setup.StandIn.Data, "inbox", "1001", "csv", "lieferung.txt")));
                 Assert.Equal("A1", File.ReadAllText(Path.Combine(setup.Out, "2026", "auftrag.csv")));
-                Assert.StartsWith("1,", File.ReadAllText(lastKeys));
+                Assert.StartsWith("1,", ServiceSetup.ReadShared(lastKeys));
                 Assert.Equal("1001;csv", File.ReadAllText(Path.Combine(setup.Root, "data", "last", "lastfw.file")));
                 string log = setup.Log();
                 Assert.Contains("BEGIN SERVICE START", log);
