@@ -727,7 +727,7 @@ namespace JalviRia
         /// <summary>
         /// Try parse number, returns 0 if it is not positive
         /// </summary>
-        /// <param name="test">Teext to parse</param>
+        /// <param name="test">Text to parse</param>
         int TryGetNumber(string test)
         {
             if (!string.IsNullOrWhiteSpace(test))
